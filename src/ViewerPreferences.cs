@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace LordaRen;
 
 public sealed record ViewerPreferences(

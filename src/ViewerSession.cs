@@ -1,6 +1,3 @@
-using System.Windows;
-using Microsoft.Web.WebView2.Core;
-
 namespace LordaRen;
 
 /// <summary>
