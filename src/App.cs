@@ -40,11 +40,11 @@ public partial class App : Application
             // Help takes precedence when both help and version are requested.
             var text = help
                 ? ViewerOptions.HelpText
-                : "LanveVio Mobile Viewer 1.7.0";
+                : $"{StartupMessages.ViewerName} {ViewerOptions.Version}";
             if (hasConsole)
                 Console.WriteLine(text);
             else
-                MessageBox.Show(text, "LanveVio Mobile Viewer",
+                MessageBox.Show(text, StartupMessages.ViewerName,
                     MessageBoxButton.OK, MessageBoxImage.Information);
             Shutdown(0);
             return;
@@ -106,7 +106,7 @@ public partial class App : Application
             if (hasConsole)
                 Console.Error.WriteLine("Startup failed: " + exception.GetType().Name);
             MessageBox.Show("Viewer failed to open. " + exception.Message,
-                "LanveVio Mobile Viewer", MessageBoxButton.OK, MessageBoxImage.Error);
+                StartupMessages.ViewerName, MessageBoxButton.OK, MessageBoxImage.Error);
             Shutdown(1);
         }
     }
