@@ -145,7 +145,7 @@ Quotes are required around URLs with shell special characters such as '&'.
         var logEnabled = false;
         string? logFile = null;
         var session = ViewerSession.Persistent;
-        var frame = (DeviceFrame?)null;
+        DeviceFrame? frame = null;
         string? preset = null;
         var explicitScreen = false;
         var landscape = false;
@@ -158,7 +158,7 @@ Quotes are required around URLs with shell special characters such as '&'.
         {
             var raw = args[i];
             var key = raw.ToLowerInvariant();
-            string? inline = null;
+            string? option = null;
             string? value = null;
             // Only arguments starting with "--" are options; any other leading "-" is rejected,
             // and everything else is treated as the URL.
@@ -167,17 +167,17 @@ Quotes are required around URLs with shell special characters such as '&'.
                 var equals = raw.IndexOf('=');
                 // The name is lower-cased but the value after '=' keeps its case, which matters
                 // for --log-file paths.
-                inline = equals > 0 ? raw[..equals].ToLowerInvariant() : key;
+                option = equals > 0 ? raw[..equals].ToLowerInvariant() : key;
                 value = equals > 0 ? raw[(equals + 1)..] : null;
                 // Opposing flags share one key, such as "fit" for --fit-screen and
                 // --no-fit-screen, so giving both, or either twice, is rejected. The group keys
                 // are also what the --restore-last check looks for.
-                if (!seen.Add(inline is "--resizable" or "--fixed-size" ? "resize" : inline is "--fit-screen" or "--no-fit-screen" ? "fit" : inline is "--temporary-session" or "--session" ? "session" : inline is "--landscape" or "--portrait" ? "orientation" : inline))
+                if (!seen.Add(option is "--resizable" or "--fixed-size" ? "resize" : option is "--fit-screen" or "--no-fit-screen" ? "fit" : option is "--temporary-session" or "--session" ? "session" : option is "--landscape" or "--portrait" ? "orientation" : option))
                 {
-                    error = $"Duplicate/conflicting option: {inline}";
+                    error = $"Duplicate/conflicting option: {option}";
                     return false;
                 }
-                switch (inline)
+                switch (option)
                 {
                     case "--resizable": resizable = true; continue;
                     case "--fixed-size": resizable = false; continue;
@@ -195,12 +195,12 @@ Quotes are required around URLs with shell special characters such as '&'.
                         {
                             // A following argument that starts with "--" is not taken as a value,
                             // but a single "-" prefix is accepted.
-                            if (i + 1 >= args.Length || args[++i].StartsWith("--", StringComparison.Ordinal)) { error = $"Missing value for {inline}"; return false; }
+                            if (i + 1 >= args.Length || args[++i].StartsWith("--", StringComparison.Ordinal)) { error = $"Missing value for {option}"; return false; }
                             value = args[i];
                         }
                         // Catches an empty inline value such as "--screen=".
-                        if (string.IsNullOrWhiteSpace(value)) { error = $"Empty value for {inline}"; return false; }
-                        switch (inline)
+                        if (string.IsNullOrWhiteSpace(value)) { error = $"Empty value for {option}"; return false; }
+                        switch (option)
                         {
                             case "--screen":
                                 // Either case of x separates the two numbers, so "360X640" gives
@@ -240,7 +240,7 @@ Quotes are required around URLs with shell special characters such as '&'.
                         }
                         break;
                     default:
-                        error = $"Unknown option: {inline}"; return false;
+                        error = $"Unknown option: {option}"; return false;
                 }
             }
             else if (raw.StartsWith('-')) { error = $"Unknown option: {raw}"; return false; }
