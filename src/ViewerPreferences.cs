@@ -35,13 +35,13 @@ public sealed record ViewerPreferences(
         }
     }
 
-    public static void Write(ViewerPreferences p)
+    public static void Write(ViewerPreferences preferences)
     {
         // Needed before the first save; does nothing once the folder exists.
         Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath)!);
         File.WriteAllText(
             SettingsPath,
-            System.Text.Json.JsonSerializer.Serialize(p, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+            System.Text.Json.JsonSerializer.Serialize(preferences, new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
     }
 }
 
